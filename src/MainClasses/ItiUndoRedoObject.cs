@@ -89,7 +89,7 @@ namespace Itipro8.MainClasses
 
         public void Dispose()
         {
-            dispose = false;
+            Dispose(true);
             GC.SuppressFinalize(this);
         }
 
