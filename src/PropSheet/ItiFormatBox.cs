@@ -41,7 +41,12 @@ namespace Itipro8.PropSheet
             txtText.Text = rect.Text;
             txtFormula.Text = rect.Formula;
             if (!Visible)
+            {
+                //プロパティ欄の上に置く
+                StartPosition = FormStartPosition.Manual;
+                Location = ItiApp.MainFrame.m_propertyGrid.PointToScreen(new System.Drawing.Point(0, 0));
                 Show(ItiApp.MainFrame);
+            }
         }
 
         /// <summary>
