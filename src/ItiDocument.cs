@@ -50,6 +50,9 @@ namespace Itipro8
         public ItiDocument(Bitmap backgroundImage)
         {
             BackgroundImage = backgroundImage;
+            //解像度のない画像は 96dpi とする（pt への換算に使う）
+            if (backgroundImage.HorizontalResolution <= 0 || backgroundImage.VerticalResolution <= 0)
+                backgroundImage.SetResolution(96, 96);
         }
 
         /// <summary>

@@ -364,17 +364,16 @@ namespace Itipro8
 			{
 				lbl_No[i] = new Label();
 				lbl_No[i].Dock = DockStyle.None;
-				lbl_No[i].UseMnemonic = true;
+				lbl_No[i].UseMnemonic = false;
 				lbl_No[i].AutoSize = true;
 				// Rows run in reverse list order: with 3 entries, row 0 shows entry 2 and row 2
 				// shows entry 0. lblRecentFile_Click relies on lbl_No[i] pairing with entry
 				// Count-1-i.
 				String sPath = m_strRecentFiles[m_strRecentFiles.Count-1-i];
-				// Keeps the text after the last backslash, e.g. "C:\docs\a.iti" gives "a.iti".
-				// With no backslash, LastIndexOf is -1 and the whole string is kept.
-				sPath = sPath.Substring(sPath.LastIndexOf("\\")+1, sPath.Length-sPath.LastIndexOf("\\")-1);
-                // With UseMnemonic set, an '&' in a file name is taken as an access-key marker
-                // rather than shown.
+				// Keeps the text after the last directory separator, e.g. "C:\docs\a.iti" gives "a.iti".
+				// With no separator, LastIndexOf is -1 and the whole string is kept.
+				sPath = sPath.Substring(sPath.LastIndexOf(Path.DirectorySeparatorChar)+1, sPath.Length-sPath.LastIndexOf(Path.DirectorySeparatorChar)-1);
+                // UseMnemonic is off, so an '&' in a file name is shown as written.
                 lbl_No[i].Text = Convert.ToString(i+1) + "." + sPath;
 				lbl_No[i].Cursor = Cursors.Hand;
 				lbl_No[i].Visible = true;

@@ -31,9 +31,9 @@ namespace Itipro8.Extension
             try
             {
                 if (!path.ToLower().EndsWith(".pdf"))
-                    return new Bitmap(new MemoryStream(File.ReadAllBytes(path)));
+                    return Load(path);
                 string pagePath = RenderPdfPage(path, ItiRegistry.AutoValue.PDFFileDPI);
-                Bitmap page = new Bitmap(new MemoryStream(File.ReadAllBytes(pagePath)));
+                Bitmap page = Load(pagePath);
                 File.Delete(pagePath);
                 page.SetResolution(ItiRegistry.AutoValue.PDFFileDPI, ItiRegistry.AutoValue.PDFFileDPI);
                 return page;
@@ -42,6 +42,20 @@ namespace Itipro8.Extension
             {
                 ItiApp.WriteEVNETECLogFile(ex.Message);
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// ファイルを閉じたまま使える画像として読む（解像度を保つ）
+        /// </summary>
+        private static Bitmap Load(string path)
+        {
+            using (MemoryStream ms = new MemoryStream(File.ReadAllBytes(path)))
+            using (Bitmap file = new Bitmap(ms))
+            {
+                Bitmap image = new Bitmap(file);
+                image.SetResolution(file.HorizontalResolution, file.VerticalResolution);
+                return image;
             }
         }
 
