@@ -50,6 +50,7 @@ namespace Itipro8.Tests
                 Start();
             Frame.SetDocument(new ItiDocument(new Bitmap(width, height)));
             Pump();
+            Doc.m_fZoom = 1;
             return Doc;
         }
 
