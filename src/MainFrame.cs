@@ -78,17 +78,17 @@ namespace Itipro8
 
             MenuStrip menu = new MenuStrip();
             ToolStripMenuItem file = new ToolStripMenuItem("ファイル(&F)");
-            file.DropDownItems.Add(new ToolStripMenuItem("開く(&O)...", null, delegate { ProcessReqireOfStartUpDlg(ItiStartUpReqire.FileOpen, "", false); }, Keys.Control | Keys.O));
+            file.DropDownItems.Add(new ToolStripMenuItem("開く(&O)...", null, delegate { ProcessReqireOfStartUpDlg(ItiStartUpReqire.FileOpen, "", false); }) { ShortcutKeys = Keys.Control | Keys.O });
             file.DropDownItems.Add(new ToolStripMenuItem("画像ファイルを開く(&I)...", null, delegate { ProcessReqireOfStartUpDlg(ItiStartUpReqire.ImageFromFile, "", false); }));
-            file.DropDownItems.Add(menuSave = new ToolStripMenuItem("上書き保存(&S)", null, delegate { SaveDocument(false); }, Keys.Control | Keys.S));
+            file.DropDownItems.Add(menuSave = new ToolStripMenuItem("上書き保存(&S)", null, delegate { SaveDocument(false); }) { ShortcutKeys = Keys.Control | Keys.S });
             file.DropDownItems.Add(new ToolStripMenuItem("名前を付けて保存(&A)...", null, delegate { SaveDocument(true); }));
             file.DropDownItems.Add(menuRecent = new ToolStripMenuItem("最近使ったファイル(&R)"));
             file.DropDownItems.Add(new ToolStripMenuItem("スタートウィンドウ(&W)", null, delegate { ShowStartUpDialog(1); }));
             file.DropDownItems.Add(new ToolStripMenuItem("終了(&X)", null, delegate { Close(); }));
             ToolStripMenuItem edit = new ToolStripMenuItem("編集(&E)");
-            edit.DropDownItems.Add(menuUndo = new ToolStripMenuItem("元に戻す(&U)", null, delegate { UndoRedo(true); }, Keys.Control | Keys.Z));
-            edit.DropDownItems.Add(menuRedo = new ToolStripMenuItem("やり直し(&R)", null, delegate { UndoRedo(false); }, Keys.Control | Keys.Y));
-            edit.DropDownItems.Add(new ToolStripMenuItem("グループ化(&G)", null, delegate { GroupSelectedObjects(); }, Keys.Control | Keys.G));
+            edit.DropDownItems.Add(menuUndo = new ToolStripMenuItem("元に戻す(&U)", null, delegate { UndoRedo(true); }) { ShortcutKeys = Keys.Control | Keys.Z });
+            edit.DropDownItems.Add(menuRedo = new ToolStripMenuItem("やり直し(&R)", null, delegate { UndoRedo(false); }) { ShortcutKeys = Keys.Control | Keys.Y });
+            edit.DropDownItems.Add(new ToolStripMenuItem("グループ化(&G)", null, delegate { GroupSelectedObjects(); }) { ShortcutKeys = Keys.Control | Keys.G });
             edit.DropDownItems.Add(menuLockGuide = new ToolStripMenuItem("ガイドをロック(&L)", null, delegate { if (Document != null) { Document.m_bLockGuid = !Document.m_bLockGuid; Document.IsModified = true; UpdateToolStrip(); } }));
             edit.DropDownItems.Add(menuInputText = new ToolStripMenuItem("文字の自動入力(&T)", null, delegate { ItiRegistry.AutoValue.InputTextStatus = !ItiRegistry.AutoValue.InputTextStatus; PlaceTextEditor(); UpdateToolStrip(); }));
             ToolStripMenuItem help = new ToolStripMenuItem("ヘルプ(&H)");
@@ -129,6 +129,7 @@ namespace Itipro8
             Workspace.Resize += delegate { FitZoom(); };
             Workspace.Controls.Add(TextEditor);
             TextEditor.MouseDown += delegate (object s, MouseEventArgs e) { m_view.On_LButtonDown(Workspace, FromEditor(e)); };
+            TextEditor.MouseMove += delegate (object s, MouseEventArgs e) { m_view.On_MouseMove(Workspace, FromEditor(e)); };
             TextEditor.MouseUp += delegate (object s, MouseEventArgs e) { Workspace_MouseUp(Workspace, FromEditor(e)); };
             TextEditor.TextChanged += delegate { if (!m_bLoadingEditor) TextEditor.State = EDITOR_STATE.CANDIDATING; };
             TextEditor.KeyDown += delegate (object s, KeyEventArgs e) { if (e.KeyCode == Keys.Enter) { CommitTextEditor(); e.SuppressKeyPress = true; } };

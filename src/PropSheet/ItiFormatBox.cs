@@ -74,6 +74,16 @@ namespace Itipro8.PropSheet
             Hide();
         }
 
+        /// <summary>
+        /// 閉じたらメインウィンドウに入力を戻す
+        /// </summary>
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            if (!Visible && ItiApp.MainFrame != null)
+                ItiApp.MainFrame.m_propertyGrid.Focus();
+        }
+
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             //閉じても破棄せず、次の編集で使う
