@@ -391,7 +391,11 @@ namespace Itipro8
             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tutorial.html");
             try
             {
-                Process.Start(path);
+                //Mono は文書を直接実行しようとするので、Unix では xdg-open に渡す
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    Process.Start("xdg-open", "\"" + path + "\"");
+                else
+                    Process.Start(path);
             }
             catch (Exception ex)
             {
