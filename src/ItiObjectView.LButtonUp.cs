@@ -1549,7 +1549,9 @@ namespace Itipro8
                             return;
                         }
                     }
-                    if (region.Width < 0)
+                    // Only a line turns back to its drag direction, from the press point to the
+                    // release point; every other shape keeps the rebuilt region.
+                    if (region.Width < 0 && CreatingShape == ItiKindShape.line)
                     {
                         RectangleF newRectF = _selected_objects[0].Region;
                         newRectF.Offset(newRectF.Width, 0);
@@ -1557,7 +1559,7 @@ namespace Itipro8
                         _selected_objects[0].Region = newRectF;
                     }
 
-                    if (region.Height < 0)
+                    if (region.Height < 0 && CreatingShape == ItiKindShape.line)
                     {
                         RectangleF newRectF = _selected_objects[0].Region;
                         newRectF.Offset(0, newRectF.Height);
@@ -1578,11 +1580,12 @@ namespace Itipro8
                         ItiShape Ihirot = _selected_objects[0] as ItiShape;
                         Ihirot.m_shape = CreatingShape;
 
-                        // A shape with no kind is removed from the document and nothing else is
-                        // done.
+                        // A shape with no kind is removed from the document and the selection,
+                        // and nothing else is done.
                         if (Ihirot.m_shape == ItiKindShape.none)
                         {
                             Document.m_listObjects.Remove(Ihirot);
+                            ClearSelectObjectList(sender, true);
                             break;
                         }
                         else
@@ -1696,6 +1699,7 @@ namespace Itipro8
                         // no undo entry is recorded.
                         if (dlgRectColumn.ShowDialog((sender as PictureBox)) != DialogResult.OK)
                         {
+                            dlgRectColumn.Dispose();
                             Document.m_listObjects.Remove(_selected_objects[0]);
                             ClearSelectObjectList(sender, true);
                             ItiApp.MainFrame.ClearProperty();
@@ -1707,6 +1711,7 @@ namespace Itipro8
 
                         ShowRectBox.m_nNumRows = Convert.ToInt32(dlgRectColumn.numRow.Value);
                         ShowRectBox.m_nNumColumns = Convert.ToInt32(dlgRectColumn.numCol.Value);
+                        dlgRectColumn.Dispose();
 
                         _selected_objects[0].m_bIsCreating = false;
                         _selected_objects[0].m_bIsCreated = true;

@@ -269,6 +269,7 @@ namespace Itipro8
 		}
 		private System.Windows.Forms.GroupBox groupBox1;
 		private System.Windows.Forms.ToolTip toolTip1;
+		private ToolTip m_tipRecentFile;
 
 		private void Form_Load(object sender, System.EventArgs e)
 		{
@@ -285,19 +286,22 @@ namespace Itipro8
                 ItiDocument.GetTwainState();
                 // WorkPath is joined to the file name with no separator, so it must end with one.
                 // A missing or empty file throws (an empty file makes ReadLine return null) and
-                // falls to the catch, which shows "no device selected".
-                StreamReader TwainLogFS = File.OpenText(ItiApp.WorkPath + "SelectedTwain.dat");
-                String sTemp = TwainLogFS.ReadLine();
-                // "NONE" on the first line marks that no scanner is selected.
-                if (sTemp.CompareTo("NONE") == 0)
+                // falls to the catch, which shows "no device selected"; the using block closes
+                // the file on the way.
+                using (StreamReader TwainLogFS = File.OpenText(ItiApp.WorkPath + "SelectedTwain.dat"))
                 {
-                    lblTwain.Text = "機器が選択されていません";
+                    String sTemp = TwainLogFS.ReadLine();
+                    // "NONE" on the first line marks that no scanner is selected.
+                    if (sTemp.CompareTo("NONE") == 0)
+                    {
+                        lblTwain.Text = "機器が選択されていません";
+                    }
+                    else
+                    {
+                        lblTwain.Text = sTemp;
+                    }
+                    TwainLogFS.Close();
                 }
-                else
-                {
-                    lblTwain.Text = sTemp;
-                }
-                TwainLogFS.Close();
             }
             catch (Exception)
             {
@@ -340,13 +344,14 @@ namespace Itipro8
 			}
 			
             
-            // Labels from the previous build leave the table first; otherwise old rows would stay
-            // beside the new ones.
+            // Labels from the previous build leave the table and are disposed first; otherwise
+            // old rows would stay beside the new ones.
             if( lbl_No != null)
 			{
 				for(int i = 0; i < lbl_No.Length; i++)
 				{
 					this.tblHistory.Controls.Remove(lbl_No[i]);
+					lbl_No[i].Dispose();
 				}
 				
                 lbl_No = null;
@@ -354,7 +359,10 @@ namespace Itipro8
 			
 			// The table is laid out for 11 rows of 22 px.
 			lbl_No = new Label[m_strRecentFiles.Count];
-			ToolTip tip = new ToolTip();
+			// The tooltip of the previous build goes with its labels.
+			if (m_tipRecentFile != null)
+				m_tipRecentFile.Dispose();
+			ToolTip tip = m_tipRecentFile = new ToolTip(components);
 			tip.AutoPopDelay = 5000;
 			tip.InitialDelay = 500;
 			tip.ReshowDelay = 500;
@@ -473,17 +481,19 @@ namespace Itipro8
                         MessageBox.Show("スキャナからの読み取りができませんでした。スキャナの接続を確認してください。", Application.ProductName);
                     }
                     //選択されたTWAIN名の取得
-                    StreamReader TwainLogFS = File.OpenText(ItiApp.WorkPath + "SelectedTwain.dat");
-                    String sTemp = TwainLogFS.ReadLine();
-                    if (sTemp.CompareTo("NONE") == 0)
+                    using (StreamReader TwainLogFS = File.OpenText(ItiApp.WorkPath + "SelectedTwain.dat"))
                     {
-                        lblTwain.Text = "機器が選択されていません";
+                        String sTemp = TwainLogFS.ReadLine();
+                        if (sTemp.CompareTo("NONE") == 0)
+                        {
+                            lblTwain.Text = "機器が選択されていません";
+                        }
+                        else
+                        {
+                            lblTwain.Text = sTemp;
+                        }
+                        TwainLogFS.Close();
                     }
-                    else
-                    {
-                        lblTwain.Text = sTemp;
-                    }
-                    TwainLogFS.Close();
                 }
             }
             catch (Exception ex)

@@ -130,6 +130,7 @@ namespace Itipro8.Tests
                 Assert.Equal(kind, shape.m_shape);
                 Assert.Equal(Color.Red, shape.m_colorPen);
                 Assert.Equal(new SizeF(50, 50), shape.NormalRegion.Size);
+                Assert.Equal(shape.NormalRegion, shape.Region);
             }
             Assert.Null(Create(ItiEnumCreateOption.createShap, 0, 0, 0, 50));
             Frame.cmbShape.SelectedItem = ItiKindShape.line;
