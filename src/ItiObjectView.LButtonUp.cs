@@ -275,7 +275,7 @@ namespace Itipro8
 
                         // The document is marked modified even if the paste is refused by the
                         // limit below.
-                        ItiApp.MainFrame._iti6document.IsModified = true;
+                        ItiApp.MainFrame.Document.IsModified = true;
 
                         bool bRectSelectionFlag = false;
 
@@ -887,7 +887,7 @@ namespace Itipro8
 
                             // Only a real move marks the document modified. A plain click changes
                             // at most the selection, label-table state or a check box.
-                            ItiApp.MainFrame._iti6document.IsModified = true;
+                            ItiApp.MainFrame.Document.IsModified = true;
                             ItiApp.MainFrame.UpdateToolStrip();
                         }
                         //移動はなくただリサイズ状態が終了した場合
@@ -1090,7 +1090,7 @@ namespace Itipro8
                                 else
                                 {
                                     (changedObject as ItiCheck).IsChecked = !(changedObject as ItiCheck).IsChecked;
-                                    ItiApp.MainFrame._iti6document.IsModified = true;
+                                    ItiApp.MainFrame.Document.IsModified = true;
                                 }
                             }
                         }
@@ -1233,7 +1233,7 @@ namespace Itipro8
                     if (!ItiRegistry.AutoValue.CreateObjTopOrder)
                         ItiApp.MainFrame.ObjectOrderBack();
 
-                    ItiApp.MainFrame._iti6document.IsModified = true;
+                    ItiApp.MainFrame.Document.IsModified = true;
 
                     //オジェクトを作成済みと登録する
                     _selected_objects[0].m_bIsCreating = false;
@@ -1292,7 +1292,7 @@ namespace Itipro8
                     if (!ItiRegistry.AutoValue.CreateObjTopOrder)
                         ItiApp.MainFrame.ObjectOrderBack();
 
-                    ItiApp.MainFrame._iti6document.IsModified = true;
+                    ItiApp.MainFrame.Document.IsModified = true;
 
                     //最後作ったサイズを保存する
                     ItiRegistry.AutoValue.LastObjectSize = _selected_objects[0].Region.Size;
@@ -1631,7 +1631,7 @@ namespace Itipro8
                             if (!ItiRegistry.AutoValue.CreateObjTopOrder)
                                 ItiApp.MainFrame.ObjectOrderBack();
 
-                            ItiApp.MainFrame._iti6document.IsModified = true;
+                            ItiApp.MainFrame.Document.IsModified = true;
 
                             ItiRegistry.AutoValue.LastObjectSize = ((ItiShape)_selected_objects[0]).Size;
 
@@ -1753,7 +1753,7 @@ namespace Itipro8
                         if (!ItiRegistry.AutoValue.CreateObjTopOrder)
                             ItiApp.MainFrame.ObjectOrderBack();
 
-                        ItiApp.MainFrame._iti6document.IsModified = true;
+                        ItiApp.MainFrame.Document.IsModified = true;
                         ((MainFrame)((PictureBox)sender).FindForm()).UpdateToolStrip();
                     }
 
@@ -1824,7 +1824,7 @@ namespace Itipro8
                             if (!ItiRegistry.AutoValue.CreateObjTopOrder)
                                 ItiApp.MainFrame.ObjectOrderBack();
 
-                            ItiApp.MainFrame._iti6document.IsModified = true;
+                            ItiApp.MainFrame.Document.IsModified = true;
                         }
                     }
 
@@ -1886,7 +1886,7 @@ namespace Itipro8
                         if (!ItiRegistry.AutoValue.CreateObjTopOrder)
                             ItiApp.MainFrame.ObjectOrderBack();
 
-                        ItiApp.MainFrame._iti6document.IsModified = true;
+                        ItiApp.MainFrame.Document.IsModified = true;
 
                         m_itiCreateOption = ItiEnumCreateOption.select;
                     }
@@ -1923,7 +1923,7 @@ namespace Itipro8
                     if (!ItiRegistry.AutoValue.CreateObjTopOrder)
                         ItiApp.MainFrame.ObjectOrderBack();
 
-                    ItiApp.MainFrame._iti6document.IsModified = true;
+                    ItiApp.MainFrame.Document.IsModified = true;
 
                     //プロパティを表示する
                     ItiApp.MainFrame.ShowProperty();
@@ -1979,7 +1979,7 @@ namespace Itipro8
                         if (!ItiRegistry.AutoValue.CreateObjTopOrder)
                             ItiApp.MainFrame.ObjectOrderBack();
 
-                        ItiApp.MainFrame._iti6document.IsModified = true;
+                        ItiApp.MainFrame.Document.IsModified = true;
                         ItiRegistry.AutoValue.LastObjectSize = _selected_objects[0].Region.Size;
 
                         _selected_objects[0].m_bIsCreating = false;

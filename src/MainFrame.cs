@@ -47,10 +47,10 @@ namespace Itipro8
     public class MainFrame : Form
     {
         /// <summary>
-        /// 開いているドキュメント（Document と同じ）
+        /// 開いているドキュメント
         /// </summary>
-        public ItiDocument _iti6document;
-        public ItiDocument Document { get { return _iti6document; } }
+        private ItiDocument _document;
+        public ItiDocument Document { get { return _document; } }
 
         public ItiWorkspace Workspace = new ItiWorkspace { Dock = DockStyle.Fill, BackColor = Color.DimGray };
         public ItiTextEditor TextEditor = new ItiTextEditor { Multiline = true, Visible = false, BorderStyle = BorderStyle.FixedSingle };
@@ -335,7 +335,7 @@ namespace Itipro8
         {
             m_formatBox.Hide();
             m_view.ClearSelectObjectList(Workspace, true);
-            _iti6document = doc;
+            _document = doc;
             m_view.Document = doc;
             m_view.m_itiCreateOption = ItiEnumCreateOption.select;
             ItiUndoRedoAction.Reset();

@@ -68,7 +68,7 @@ namespace Itipro8.PropSheet
             m_rect.Formula = txtFormula.Text;
             m_rect.Text = m_rect.TextMode == ItiRectTextMode.Date && txtText.Text == "" ? DateTime.Today.ToString("yyyy/MM/dd") : txtText.Text;
             m_rect.UpdateSheet(ItiApp.MainFrame.SheetForFormula);
-            ItiApp.MainFrame._iti6document.IsModified = true;
+            ItiApp.MainFrame.Document.IsModified = true;
             ItiApp.MainFrame.UpdateToolStrip();
             m_rect.Invalidate();
             Hide();
