@@ -68,19 +68,11 @@ namespace Itipro8
                 //ドキュメント独自の座標を計算する
                 pointWindow = this.ConvertToLogicPixel(e.Location);
 
-            //描画が単位系で描かれていないので、ここで単位系を直接計算して直接値を入れるようにする。
-            Size sizeD = new Size();
-
             // From here on, document coordinates are measured from the centre of the background
             // image. For example, a 1000 px wide page moves X = 600 to X = 100, and the left page
             // edge becomes -500.
             pointWindow.X = pointWindow.X - Document.BackgroundImage.Width / 2;
             pointWindow.Y = pointWindow.Y - Document.BackgroundImage.Height / 2;
-
-            // Page size in points, from pixels and DPI: 2480 px at 300 dpi gives 72 * 2480 / 300 =
-            // 595 pt.
-            sizeD.Width = Convert.ToInt32(72 * Document.BackgroundImage.Width / Document.BackgroundImage.HorizontalResolution);
-            sizeD.Height = Convert.ToInt32(72 * Document.BackgroundImage.Height / Document.BackgroundImage.VerticalResolution);
 
             // In formula-edit pick mode, the release only names the clicked field for the formula
             // editor. No selection, creation or resize happens, and the method leaves early.
@@ -99,7 +91,7 @@ namespace Itipro8
                 {
                     // && binds tighter than ||, so this reads (Index >= 0 && label is null) ||
                     // label is empty. An empty label always takes the numbered form.
-                    if (((ItiRect)subObject).Index >= (int)0 && ((ItiRect)subObject).m_TableCellLabel == null
+                    if (((ItiRect)subObject).Index >= 0 && ((ItiRect)subObject).m_TableCellLabel == null
                         || ((ItiRect)subObject).m_TableCellLabel == "")
                     {
                         // Fields without a table-cell label are named by index with an "n" prefix;
@@ -181,22 +173,22 @@ namespace Itipro8
                             drChangedList = new List<ItiDrawObject>();
                             foreach (ItiRect ir in ItiApp.MainFrame.ForcedEdit_LabelTable.NewCellRects)
                             {
-                                drChangedList.Add(ir as ItiDrawObject);
+                                drChangedList.Add(ir);
                             }
 
                             foreach (ItiShape ishape in ItiApp.MainFrame.ForcedEdit_LabelTable.NewCellShapes)
                             {
-                                drChangedList.Add(ishape as ItiDrawObject);
+                                drChangedList.Add(ishape);
                             }
 
                             foreach (ItiCheck iCheck in ItiApp.MainFrame.ForcedEdit_LabelTable.NewCellChecks)
                             {
-                                drChangedList.Add(iCheck as ItiDrawObject);
+                                drChangedList.Add(iCheck);
                             }
 
                             foreach (ItiImage ImagObj in ItiApp.MainFrame.ForcedEdit_LabelTable.NewCellImages)
                             {
-                                drChangedList.Add(ImagObj as ItiDrawObject);
+                                drChangedList.Add(ImagObj);
                             }
                         }
 
@@ -246,7 +238,7 @@ namespace Itipro8
                         ItiApp.MainFrame.ShowProperty();
 
                         //選択オジェクトを即時クリアする。
-                        ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+                        ItiApp.MainFrame.Workspace.Invalidate();
 
                         #endregion region内に入っているオジェクトを選択状態とする
                     }
@@ -291,9 +283,7 @@ namespace Itipro8
                             int iObjCount = 0;
                             foreach (ItiDrawObject obj in m_listCopiedObj)
                             {
-                                ItiDrawObject drawObject = obj;
-
-                                if (Document.m_listObjects.IndexOf(drawObject) < 0)
+                                if (Document.m_listObjects.IndexOf(obj) < 0)
                                 {
                                     if (obj is ItiGroup)
                                     {
@@ -313,7 +303,7 @@ namespace Itipro8
                             {
                                 MessageBox.Show(Properties.Resources.ErrorOverloadObject, Application.ProductName);
                                 ItiApp.MainFrame.UpdateToolStrip();
-                                ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+                                ItiApp.MainFrame.Workspace.Invalidate();
                                 ctrlPressed = false;
                             }
                         }
@@ -334,10 +324,8 @@ namespace Itipro8
                             //前の選択リストをクリアする
                             _selected_objects.Clear();
 
-                            foreach (ItiDrawObject obj in m_listCopiedObj)
+                            foreach (ItiDrawObject drawObject in m_listCopiedObj)
                             {
-                                ItiDrawObject drawObject = obj;
-
                                 // Objects flagged m_bSnapOneself are left out of the paste
                                 // completely: they get no index, no selection and no list entry.
                                 if (!drawObject.m_bSnapOneself)
@@ -584,8 +572,8 @@ namespace Itipro8
                                         //各グループに最初の一度だけ処理する
                                         if (!bContainInGroup && pastedObject is ItiGroup)
                                         {
-                                            (drawObject.m_itiGroupParent as ItiGroup).EndResize();
-                                            (drawObject.m_itiGroupParent as ItiGroup).Region = (pastedObject as ItiGroup).Region;
+                                            drawObject.m_itiGroupParent.EndResize();
+                                            drawObject.m_itiGroupParent.Region = (pastedObject as ItiGroup).Region;
                                             k++;
                                         }
                                     }
@@ -741,7 +729,7 @@ namespace Itipro8
                         ItiApp.MainFrame.ShowProperty();
 
                         //オジェクトを描画する
-                        ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+                        ItiApp.MainFrame.Workspace.Invalidate();
                         break;
 
                         #endregion
@@ -762,7 +750,7 @@ namespace Itipro8
                             selRset.m_bIsMovingCrossLine = false;
 
                             //カーソルを移動可能しないようにする
-                            ((Control)ItiApp.MainFrame.Workspace).Cursor = Cursors.Default;
+                            ItiApp.MainFrame.Workspace.Cursor = Cursors.Default;
 
                             selRset.ResizeTexture(sender, pointWindow, true);
                             bIsTextureResize = false;
@@ -783,7 +771,7 @@ namespace Itipro8
                                     selRset.m_bIsMovingCrossLine = false;
 
                                     //カーソルを移動可能しないようにする
-                                    ((Control)ItiApp.MainFrame.Workspace).Cursor = Cursors.Default;
+                                    ItiApp.MainFrame.Workspace.Cursor = Cursors.Default;
 
                                     selRset.ResizeTexture(sender, pointWindow, true);
                                     bIsTextureResize = false;
@@ -938,14 +926,14 @@ namespace Itipro8
                                     }
                                     else if (ItiApp.MainFrame.TextEditor.State == EDITOR_STATE.INACTIVE)
                                     {
-                                        Rectangle reTextEdit = new System.Drawing.Rectangle(ItiApp.MainFrame.TextEditor.Left
+                                        Rectangle reTextEdit = new Rectangle(ItiApp.MainFrame.TextEditor.Left
                                             , ItiApp.MainFrame.TextEditor.Top
                                             , ItiApp.MainFrame.TextEditor.Width
                                             , ItiApp.MainFrame.TextEditor.Height);
                                         // The text editor's bounds are control pixels, so the test
                                         // uses the raw mouse point, not the converted document
                                         // point.
-                                        Rectangle reMouseUp = new System.Drawing.Rectangle(e.X, e.Y, 1, 1);
+                                        Rectangle reMouseUp = new Rectangle(e.X, e.Y, 1, 1);
 
                                         if (reTextEdit.IntersectsWith(reMouseUp))
                                         {
@@ -956,11 +944,11 @@ namespace Itipro8
                                 }
                                 else
                                 {
-                                    Rectangle reTextEdit = new System.Drawing.Rectangle(ItiApp.MainFrame.TextEditor.Left
+                                    Rectangle reTextEdit = new Rectangle(ItiApp.MainFrame.TextEditor.Left
                                         , ItiApp.MainFrame.TextEditor.Top
                                         , ItiApp.MainFrame.TextEditor.Width
                                         , ItiApp.MainFrame.TextEditor.Height);
-                                    Rectangle reMouseUp = new System.Drawing.Rectangle(e.X, e.Y, 1, 1);
+                                    Rectangle reMouseUp = new Rectangle(e.X, e.Y, 1, 1);
 
                                     // With automatic input off, the first click inside the editor
                                     // only turns on input; a second click opens the format box.
@@ -1030,7 +1018,7 @@ namespace Itipro8
                                         ItiApp.MainFrame.ShowProperty();
                                     }
 
-                                    ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+                                    ItiApp.MainFrame.Workspace.Invalidate();
                                     break;
                                 }
                             }
@@ -1101,7 +1089,7 @@ namespace Itipro8
                         ItiApp.MainFrame.ShowProperty();
 
                         //オジェクトを描画する
-                        ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+                        ItiApp.MainFrame.Workspace.Invalidate();
                         break;
                     }
 
@@ -1130,7 +1118,7 @@ namespace Itipro8
                                 Document.m_listHGuide.Remove(h);
                                 m_listSelectedHGuide.Remove(h);
                             }
-                            ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+                            ItiApp.MainFrame.Workspace.Invalidate();
                         }
                         // The relocation flag is always cleared, whether or not a guide was
                         // removed.
@@ -1166,7 +1154,7 @@ namespace Itipro8
                         {
                             ItiApp.MainFrame.ForcedEdit_LabelTable.State = ItiLabelTable.ItiLabelTableState.NORMAL;
                             ItiApp.MainFrame.ShowProperty();
-                            ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+                            ItiApp.MainFrame.Workspace.Invalidate();
                         }
                     }
 
@@ -1184,7 +1172,7 @@ namespace Itipro8
                         // mode.
                         ItiApp.MainFrame.ClearProperty();
 
-                        ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+                        ItiApp.MainFrame.Workspace.Invalidate();
 
                         m_itiCreateOption = ItiEnumCreateOption.select;
                         break;
@@ -1258,7 +1246,7 @@ namespace Itipro8
                     if (ObjectCount <= 0)
                     {
                         ItiApp.MainFrame.ClearProperty();
-                        ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+                        ItiApp.MainFrame.Workspace.Invalidate();
                         m_itiCreateOption = ItiEnumCreateOption.select;
                         break;
                     }
@@ -1378,7 +1366,7 @@ namespace Itipro8
                         XmlReaderSettings readerSettings = new XmlReaderSettings();
                         readerSettings.IgnoreWhitespace = true;
 
-                        System.Xml.XmlReader xReader = System.Xml.XmlReader.Create(ItiApp.WorkPath + "inputImage.XML", readerSettings);
+                        XmlReader xReader = XmlReader.Create(ItiApp.WorkPath + "inputImage.XML", readerSettings);
                         // Element order must match what the picker writes: FilePath, Dpi,
                         // ImageCount, then ImageCount ImagePath entries. A mismatch throws and
                         // goes to the generic handler.
@@ -1441,7 +1429,6 @@ namespace Itipro8
                         imagePathList.RemoveAt(0);
 
                         ItiRegistry.AutoValue.PreviousImageObjectPath = objectImagePath;
-                        objImageBitmap = null;
                         objImageBitmap = Extension.ImageCodec.Decode(CopyPath);
 
                         //PDFの場合、指定されたDPIを解像度に設定する
@@ -1510,7 +1497,7 @@ namespace Itipro8
                     if (ObjectCount <= 0)
                     {
                         ItiApp.MainFrame.ClearProperty();
-                        ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+                        ItiApp.MainFrame.Workspace.Invalidate();
                         m_itiCreateOption = ItiEnumCreateOption.select;
                         break;
                     }
@@ -1721,7 +1708,7 @@ namespace Itipro8
                         RectangleF reLowest = ShowRectBox.Region;
 
                         //縦を分割する
-                        int indexInt = Convert.ToInt32((float)reLowest.Height / ShowRectBox.m_nNumRows);
+                        int indexInt = Convert.ToInt32(reLowest.Height / ShowRectBox.m_nNumRows);
                         int co = 0;
 
                         for (int line = 1; line <= ShowRectBox.m_nNumRows; line++)
@@ -1732,7 +1719,7 @@ namespace Itipro8
                         reLowest.Height = Convert.ToSingle(co);
 
                         //横を分割する
-                        indexInt = Convert.ToInt32((float)reLowest.Width / ShowRectBox.m_nNumColumns);
+                        indexInt = Convert.ToInt32(reLowest.Width / ShowRectBox.m_nNumColumns);
                         co = 0;
 
                         for (int line = 1; line <= ShowRectBox.m_nNumColumns; line++)
@@ -1942,7 +1929,7 @@ namespace Itipro8
                     {
                         ItiApp.MainFrame.ClearProperty();
 
-                        ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+                        ItiApp.MainFrame.Workspace.Invalidate();
 
                         // With no checker created, the tool returns to select mode; a created
                         // checker leaves the mode as it is.

@@ -166,7 +166,7 @@ namespace Itipro8
             {
                 CreateObject(sender, m_ptLBtnDown);
             }
-            ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+            ItiApp.MainFrame.Workspace.Invalidate();
         }
 
         /// <summary>
@@ -373,7 +373,7 @@ namespace Itipro8
                     _selected_objects[k].SetCopying = (Control.ModifierKeys & Keys.Control) == Keys.Control;
                 }
             }
-            ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+            ItiApp.MainFrame.Workspace.Invalidate();
         }
 
         private static void MoveGuide(List<float> selected, List<float> guides, float value)
@@ -523,7 +523,7 @@ namespace Itipro8
                 }
             }
             if (!bNoInvalidate)
-                ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+                ItiApp.MainFrame.Workspace.Invalidate();
         }
 
         /// <summary>
@@ -558,7 +558,7 @@ namespace Itipro8
                 if (mode == 1)
                     obj.EndResize();
             }
-            ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+            ItiApp.MainFrame.Workspace.Invalidate();
         }
 
         /// <summary>
@@ -579,7 +579,7 @@ namespace Itipro8
                 }
             }
             ItiApp.MainFrame.ClearProperty();
-            ((Control)ItiApp.MainFrame.Workspace).Invalidate();
+            ItiApp.MainFrame.Workspace.Invalidate();
         }
 
         /// <summary>
