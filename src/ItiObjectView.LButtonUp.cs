@@ -1,30 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Windows.Forms;
 
 using System.Xml;
-using System.Xml.Linq;
-using System.Xml.Serialization;
-using System.Xml.XPath;
-using System.Security.Cryptography;
-using System.Resources;
 using System.IO;
-using System.Drawing.Imaging;
-using System.Drawing.Design;
-using System.Diagnostics.Contracts;
 
-using Microsoft.Win32;
 using Itipro8.MainClasses;
 using Itipro8.Objects;
-using Itipro8.PropSheet;
-using Itipro8.PropSheet.Table;
 using Itipro8.PropSheet.ItiRectSet;
 using System.Drawing;
 
 using FarPoint.Win.Spread;
-using FarPoint.Win.Spread.CellType;
-using FarPoint.Win.Spread.Model;
 
 namespace Itipro8
 {

@@ -1,23 +1,9 @@
 // Stand-in for the commercial FarPoint Spread grid: a sheet keeping a formula and a value per cell.
 using System.Collections.Generic;
-using FarPoint.Win.Spread.Model;
 
 namespace FarPoint.Win.Spread
 {
 	public class SheetView
-	{
-		public DefaultSheetDataModel Models = new DefaultSheetDataModel();
-
-		public void SetFormula(int row, int column, string formula) { Models.SetFormula(row, column, formula); }
-		public void SetValue(int row, int column, object value) { Models.SetValue(row, column, value); }
-		public string GetFormula(int row, int column) { return Models.GetFormula(row, column); }
-		public object GetValue(int row, int column) { return Models.GetValue(row, column); }
-	}
-}
-
-namespace FarPoint.Win.Spread.Model
-{
-	public class DefaultSheetDataModel
 	{
 		Dictionary<KeyValuePair<int, int>, string> formulas = new Dictionary<KeyValuePair<int, int>, string>();
 		Dictionary<KeyValuePair<int, int>, object> values = new Dictionary<KeyValuePair<int, int>, object>();
@@ -39,10 +25,4 @@ namespace FarPoint.Win.Spread.Model
 			return values.TryGetValue(Key(row, column), out v) ? v : null;
 		}
 	}
-}
-
-namespace FarPoint.Win.Spread.CellType
-{
-	// This program sets no cell types.
-	public interface ICellType { }
 }
