@@ -749,21 +749,21 @@ namespace Itipro8
                             // The texture flag is spent on the first one found.
                             if (_selected_objects[i] is ItiTableLink && bIsTextureResize)
                             {
-                                ItiTableLink selRset = _selected_objects[i] as ItiTableLink;
-                                if (selRset.m_bIsMovingCrossLine)
+                                ItiTableLink selTableLink = _selected_objects[i] as ItiTableLink;
+                                if (selTableLink.m_bIsMovingCrossLine)
                                 {
 
                                     //クロスラインの移動用フラグをはずす
-                                    selRset.m_bIsMovingCrossLine = false;
+                                    selTableLink.m_bIsMovingCrossLine = false;
 
                                     //カーソルを移動可能しないようにする
                                     ItiApp.MainFrame.Workspace.Cursor = Cursors.Default;
 
-                                    selRset.ResizeTexture(sender, pointWindow, true);
+                                    selTableLink.ResizeTexture(sender, pointWindow, true);
                                     bIsTextureResize = false;
 
                                     //編集平行モードを設定する
-                                    selRset.IsGeneralizedFontSize = selRset.IsGeneralizedFontSize;
+                                    selTableLink.IsGeneralizedFontSize = selTableLink.IsGeneralizedFontSize;
 
                                     ItiApp.MainFrame.ShowProperty();
 
@@ -1550,51 +1550,51 @@ namespace Itipro8
 
                     if (_selected_objects[0] is ItiShape)
                     {
-                        ItiShape Ihirot = _selected_objects[0] as ItiShape;
-                        Ihirot.m_shape = CreatingShape;
+                        ItiShape itiShape = _selected_objects[0] as ItiShape;
+                        itiShape.m_shape = CreatingShape;
 
                         // A shape with no kind is removed from the document and the selection,
                         // and nothing else is done.
-                        if (Ihirot.m_shape == ItiKindShape.none)
+                        if (itiShape.m_shape == ItiKindShape.none)
                         {
-                            Document.m_listObjects.Remove(Ihirot);
+                            Document.m_listObjects.Remove(itiShape);
                             ClearSelectObjectList(sender, true);
                             break;
                         }
                         else
                         {
-                            Ihirot.m_nNumberOfBorn = ItiRegistry.AutoValue.ItiShapeNumOfBorn;
-                            Ihirot.m_nRoundedSize = ItiRegistry.AutoValue.ItiShapeRoundedSize;
+                            itiShape.m_nNumberOfBorn = ItiRegistry.AutoValue.ItiShapeNumOfBorn;
+                            itiShape.m_nRoundedSize = ItiRegistry.AutoValue.ItiShapeRoundedSize;
 
-                            if (Ihirot.m_shape != ItiKindShape.line)
-                                Ihirot.Curl = ItiRegistry.AutoValue.ItiShapeAngle;
+                            if (itiShape.m_shape != ItiKindShape.line)
+                                itiShape.Curl = ItiRegistry.AutoValue.ItiShapeAngle;
 
                             // ドラッグ　線種 「枠線」固定
-                            if (Ihirot.m_shape == ItiKindShape.line || Ihirot.m_shape == ItiKindShape.check1 || Ihirot.m_shape == ItiKindShape.check2)
+                            if (itiShape.m_shape == ItiKindShape.line || itiShape.m_shape == ItiKindShape.check1 || itiShape.m_shape == ItiKindShape.check2)
                             {
-                                Ihirot.m_bEdged = true;
+                                itiShape.m_bEdged = true;
                             }
                             else
                             {
-                                Ihirot.m_bEdged = ItiRegistry.AutoValue.ItiShapeIsEdged;
+                                itiShape.m_bEdged = ItiRegistry.AutoValue.ItiShapeIsEdged;
                             }
 
                             // Pen, fill, dash and line-end settings all come from the last saved
                             // shape defaults.
-                            Ihirot.m_colorPen = ItiRegistry.AutoValue.ItiShapePenColor;
-                            Ihirot.m_fPenWidth = ItiRegistry.AutoValue.ItiShapeFPenWidth;
-                            Ihirot.m_bDashLine = ItiRegistry.AutoValue.ItiShapeIsDashLine;
-                            Ihirot.m_fDash1 = ItiRegistry.AutoValue.ItiShapeFDash1;
-                            Ihirot.m_fDash2 = ItiRegistry.AutoValue.ItiShapeFDash2;
-                            Ihirot.m_bFilled = ItiRegistry.AutoValue.ItiShapeIsFilled;
-                            Ihirot.m_colorBrush = ItiRegistry.AutoValue.ItiShapeBrushColor;
-                            Ihirot.m_nFillPattern = ItiRegistry.AutoValue.ItiShapeNFillPattern;
-                            Ihirot.m_nLineStyleBegin = ItiRegistry.AutoValue.ItiShapeLineStyleBegin;
-                            Ihirot.m_nLineStyleEnd = ItiRegistry.AutoValue.ItiShapeLineStyleEnd;
-                            Ihirot.m_fSizeBeginPt = ItiRegistry.AutoValue.ItiShapeSizeBeginPt;
-                            Ihirot.m_fSizeEndPt = ItiRegistry.AutoValue.ItiShapeSizeEndPt;
+                            itiShape.m_colorPen = ItiRegistry.AutoValue.ItiShapePenColor;
+                            itiShape.m_fPenWidth = ItiRegistry.AutoValue.ItiShapeFPenWidth;
+                            itiShape.m_bDashLine = ItiRegistry.AutoValue.ItiShapeIsDashLine;
+                            itiShape.m_fDash1 = ItiRegistry.AutoValue.ItiShapeFDash1;
+                            itiShape.m_fDash2 = ItiRegistry.AutoValue.ItiShapeFDash2;
+                            itiShape.m_bFilled = ItiRegistry.AutoValue.ItiShapeIsFilled;
+                            itiShape.m_colorBrush = ItiRegistry.AutoValue.ItiShapeBrushColor;
+                            itiShape.m_nFillPattern = ItiRegistry.AutoValue.ItiShapeNFillPattern;
+                            itiShape.m_nLineStyleBegin = ItiRegistry.AutoValue.ItiShapeLineStyleBegin;
+                            itiShape.m_nLineStyleEnd = ItiRegistry.AutoValue.ItiShapeLineStyleEnd;
+                            itiShape.m_fSizeBeginPt = ItiRegistry.AutoValue.ItiShapeSizeBeginPt;
+                            itiShape.m_fSizeEndPt = ItiRegistry.AutoValue.ItiShapeSizeEndPt;
 
-                            Ihirot.Invalidate();
+                            itiShape.Invalidate();
 
                             //プロパティを表示する
                             ItiApp.MainFrame.ShowProperty();
@@ -1606,10 +1606,10 @@ namespace Itipro8
 
                             ItiApp.MainFrame.Document.IsModified = true;
 
-                            ItiRegistry.AutoValue.LastObjectSize = ((ItiShape)_selected_objects[0]).Size;
+                            ItiRegistry.AutoValue.LastObjectSize = itiShape.Size;
 
                             // The kind just drawn becomes the default kind for the next shape.
-                            ItiRegistry.AutoValue.ItiShapeNType = (int)((ItiShape)_selected_objects[0]).m_shape;
+                            ItiRegistry.AutoValue.ItiShapeNType = (int)itiShape.m_shape;
 
                         }
 
@@ -1651,8 +1651,7 @@ namespace Itipro8
                         }
 
                         //罫線ヒンジオジェクトのタイプを表示する
-                        ItiRectSet ShowRectBox;
-                        ShowRectBox = _selected_objects[0] as ItiRectSet;
+                        ItiRectSet rectSet = _selected_objects[0] as ItiRectSet;
 
 
 
@@ -1676,14 +1675,14 @@ namespace Itipro8
                             Document.m_listObjects.Remove(_selected_objects[0]);
                             ClearSelectObjectList(sender, true);
                             ItiApp.MainFrame.ClearProperty();
-                            ShowRectBox.Invalidate();
+                            rectSet.Invalidate();
                             break;
                         }
 
                         ItiUndoRedoAction.Add(Document, 0, Document.m_listObjects.Count - 1);
 
-                        ShowRectBox.m_nNumRows = Convert.ToInt32(dlgRectColumn.numRow.Value);
-                        ShowRectBox.m_nNumColumns = Convert.ToInt32(dlgRectColumn.numCol.Value);
+                        rectSet.m_nNumRows = Convert.ToInt32(dlgRectColumn.numRow.Value);
+                        rectSet.m_nNumColumns = Convert.ToInt32(dlgRectColumn.numCol.Value);
                         dlgRectColumn.Dispose();
 
                         _selected_objects[0].m_bIsCreating = false;
@@ -1691,33 +1690,33 @@ namespace Itipro8
                         _selected_objects[0].CalcHW(3);
 
 
-                        RectangleF reLowest = ShowRectBox.Region;
+                        RectangleF gridRegion = rectSet.Region;
 
                         //縦を分割する
-                        int indexInt = Convert.ToInt32(reLowest.Height / ShowRectBox.m_nNumRows);
-                        int co = 0;
+                        int cellSize = Convert.ToInt32(gridRegion.Height / rectSet.m_nNumRows);
+                        int edge = 0;
 
-                        for (int line = 1; line <= ShowRectBox.m_nNumRows; line++)
+                        for (int line = 1; line <= rectSet.m_nNumRows; line++)
                         {
-                            co = co + indexInt;
-                            ShowRectBox.m_listHeight.Add(co);
+                            edge = edge + cellSize;
+                            rectSet.m_listHeight.Add(edge);
                         }
-                        reLowest.Height = Convert.ToSingle(co);
+                        gridRegion.Height = Convert.ToSingle(edge);
 
                         //横を分割する
-                        indexInt = Convert.ToInt32(reLowest.Width / ShowRectBox.m_nNumColumns);
-                        co = 0;
+                        cellSize = Convert.ToInt32(gridRegion.Width / rectSet.m_nNumColumns);
+                        edge = 0;
 
-                        for (int line = 1; line <= ShowRectBox.m_nNumColumns; line++)
+                        for (int line = 1; line <= rectSet.m_nNumColumns; line++)
                         {
-                            co = co + indexInt;
-                            ShowRectBox.m_listWidth.Add(co);
+                            edge = edge + cellSize;
+                            rectSet.m_listWidth.Add(edge);
                         }
-                        reLowest.Width = Convert.ToSingle(co);
-                        ShowRectBox.Region = reLowest;
+                        gridRegion.Width = Convert.ToSingle(edge);
+                        rectSet.Region = gridRegion;
 
 
-                        ShowRectBox.Invalidate();
+                        rectSet.Invalidate();
 
                         //プロパティを表示する
                         ItiApp.MainFrame.ShowProperty();
@@ -1762,33 +1761,33 @@ namespace Itipro8
                             _selected_objects[0].m_bIsCreating = false;
                             _selected_objects[0].CalcHW(3);
 
-                            ItiTableLink v_tableLink = (ItiTableLink)_selected_objects[0];
+                            ItiTableLink tableLink = (ItiTableLink)_selected_objects[0];
                             if (bAbnSize)
                             {
-                                v_tableLink.Region = drawZone;
+                                tableLink.Region = drawZone;
                             }
 
                             // Initialize builds the link's header cells. They must exist before
                             // the loop below changes them.
-                            v_tableLink.Initialize();
+                            tableLink.Initialize();
 
 
-                            v_tableLink.m_bIsCreating = false;
+                            tableLink.m_bIsCreating = false;
 
                             //新しいオジェクト作った時、この値を保存して使いやすくする
                             ItiRegistry.AutoValue.LastObjectSize = _selected_objects[0].Region.Size;
 
 
                             //連保対象の見出行のレイアウトカラムが表示されるため、最初は左寄せとする
-                            for (int i = 0; i < v_tableLink.m_listLinkRect.Count; i++)
+                            for (int i = 0; i < tableLink.m_listLinkRect.Count; i++)
                             {
-                                ItiRect ItiRectHeader = v_tableLink.m_listLinkRect[i];
+                                ItiRect ItiRectHeader = tableLink.m_listLinkRect[i];
                                 // Header cells show zero values, so the layout columns are visible
                                 // from the start.
                                 ItiRectHeader.m_bHideZero = false;
                             }
 
-                            v_tableLink.Invalidate();
+                            tableLink.Invalidate();
 
                             //プロパティを表示する
                             ItiApp.MainFrame.RefreshProperty();
