@@ -1973,7 +1973,7 @@ namespace Itipro8
             // (-1, -1) is the resting press point until the next button-down.
             m_ptLBtnDown = new Point(-1, -1);
             rtVirtualGuideHorizontal = RectangleF.Empty;
-            rtVirtualGuideVertial = RectangleF.Empty;
+            rtVirtualGuideVertical = RectangleF.Empty;
             bAddByLBtnDown = false;
             // Resize state and flags are cleared, so the next mouse move starts with no handle
             // held.

@@ -54,7 +54,7 @@ namespace Itipro8
         public bool bPrevCheckObjectSelection;
         public bool m_bIsObjectCreating;
         public RectangleF rtVirtualGuideHorizontal;
-        public RectangleF rtVirtualGuideVertial;
+        public RectangleF rtVirtualGuideVertical;
         public ItiEnumResize m_itiResizeState = ItiEnumResize.none;
 
         /// <summary>
@@ -325,7 +325,7 @@ namespace Itipro8
                 MoveGuide(m_listSelectedHGuide, Document.m_listHGuide, pt.Y);
                 MoveGuide(m_listSelectedVGuide, Document.m_listVGuide, pt.X);
                 rtVirtualGuideHorizontal = m_listSelectedHGuide.Count > 0 ? new RectangleF(-ImageWidth / 2, pt.Y, ImageWidth, 1 / Document.m_fZoom) : RectangleF.Empty;
-                rtVirtualGuideVertial = m_listSelectedVGuide.Count > 0 ? new RectangleF(pt.X, -ImageHeight / 2, 1 / Document.m_fZoom, ImageHeight) : RectangleF.Empty;
+                rtVirtualGuideVertical = m_listSelectedVGuide.Count > 0 ? new RectangleF(pt.X, -ImageHeight / 2, 1 / Document.m_fZoom, ImageHeight) : RectangleF.Empty;
             }
             else if (m_ptLBtnDown.X < -ImageWidth / 2 || m_ptLBtnDown.Y < -ImageHeight / 2 || Document.IsSelectObjectModeForFormulaEdit)
             {
@@ -681,8 +681,8 @@ namespace Itipro8
                     g.DrawLine(m_listSelectedVGuide.Contains(v) ? held : guide, v, -ImageHeight / 2, v, ImageHeight / 2);
                 if (!rtVirtualGuideHorizontal.IsEmpty)
                     g.DrawRectangle(held, rtVirtualGuideHorizontal.X, rtVirtualGuideHorizontal.Y, rtVirtualGuideHorizontal.Width, rtVirtualGuideHorizontal.Height);
-                if (!rtVirtualGuideVertial.IsEmpty)
-                    g.DrawRectangle(held, rtVirtualGuideVertial.X, rtVirtualGuideVertial.Y, rtVirtualGuideVertial.Width, rtVirtualGuideVertial.Height);
+                if (!rtVirtualGuideVertical.IsEmpty)
+                    g.DrawRectangle(held, rtVirtualGuideVertical.X, rtVirtualGuideVertical.Y, rtVirtualGuideVertical.Width, rtVirtualGuideVertical.Height);
                 if (m_bDragging && m_itiCreateOption == ItiEnumCreateOption.select && ObjectCount == 0 && !rtLastSelect.IsEmpty)
                     g.DrawRectangle(held, rtLastSelect.X, rtLastSelect.Y, rtLastSelect.Width, rtLastSelect.Height);
             }
