@@ -12,7 +12,7 @@ namespace Itipro8.MainClasses
         /// <summary>
         /// このオブジェクトが破棄された場合に、true
         /// </summary>
-        private bool dispose;
+        private bool disposed;
 
         /// <summary>
         /// 実施した、アクション内容
@@ -76,17 +76,13 @@ namespace Itipro8.MainClasses
 
         public ItiUndoRedoObject()
         {
-            dispose = false;
+            disposed = false;
             // A new step counts as Change until Action is set.
             _action = UndoRedoState.Change;
         }
 
         #region IDisposable メンバ
         
-        ~ItiUndoRedoObject()
-        {
-        }
-
         public void Dispose()
         {
             Dispose(true);
@@ -98,7 +94,7 @@ namespace Itipro8.MainClasses
         /// Afterwards every list field is null.
         /// </summary>
         protected virtual void Dispose(bool disposing) {
-            if (!dispose)
+            if (!disposed)
             {
                 // The lists are public fields, so any of them may already be null.
                 if (_newIndexList != null)
@@ -132,15 +128,13 @@ namespace Itipro8.MainClasses
                 }
                 _redo_objects = null;
 
-                dispose = true;
+                disposed = true;
             }
         }
 
         public virtual object Clone()
         {
-            ItiUndoRedoObject clone = null;
-
-            return clone;
+            return null;
         }
 
         #endregion
