@@ -287,9 +287,9 @@ namespace Itipro8
                 // A missing or empty file throws (an empty file makes ReadLine return null) and
                 // falls to the catch, which shows "no device selected"; the using block closes
                 // the file on the way.
-                using (StreamReader TwainLogFS = File.OpenText(ItiApp.WorkPath + "SelectedTwain.dat"))
+                using (StreamReader selectedTwainReader = File.OpenText(ItiApp.WorkPath + "SelectedTwain.dat"))
                 {
-                    String sTemp = TwainLogFS.ReadLine();
+                    String sTemp = selectedTwainReader.ReadLine();
                     // "NONE" on the first line marks that no scanner is selected.
                     if (sTemp.CompareTo("NONE") == 0)
                     {
@@ -299,7 +299,6 @@ namespace Itipro8
                     {
                         lblTwain.Text = sTemp;
                     }
-                    TwainLogFS.Close();
                 }
             }
             catch (Exception)
@@ -424,8 +423,7 @@ namespace Itipro8
 	
 		private void lblItiproOpen_Click(object sender, System.EventArgs e)
 		{
-			string file = "";
-            ItiApp.MainFrame.ProcessReqireOfStartUpDlg(ItiStartUpReqire.FileOpen, file, bFirstShown);
+            ItiApp.MainFrame.ProcessReqireOfStartUpDlg(ItiStartUpReqire.FileOpen, "", bFirstShown);
 		}
 		
 		private void lblImageFromFile_Click(object sender, System.EventArgs e)
@@ -480,9 +478,9 @@ namespace Itipro8
                         MessageBox.Show("スキャナからの読み取りができませんでした。スキャナの接続を確認してください。", Application.ProductName);
                     }
                     //選択されたTWAIN名の取得
-                    using (StreamReader TwainLogFS = File.OpenText(ItiApp.WorkPath + "SelectedTwain.dat"))
+                    using (StreamReader selectedTwainReader = File.OpenText(ItiApp.WorkPath + "SelectedTwain.dat"))
                     {
-                        String sTemp = TwainLogFS.ReadLine();
+                        String sTemp = selectedTwainReader.ReadLine();
                         if (sTemp.CompareTo("NONE") == 0)
                         {
                             lblTwain.Text = "機器が選択されていません";
@@ -491,7 +489,6 @@ namespace Itipro8
                         {
                             lblTwain.Text = sTemp;
                         }
-                        TwainLogFS.Close();
                     }
                 }
             }
