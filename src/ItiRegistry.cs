@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Reflection;
 using Microsoft.Win32;
 
@@ -70,10 +71,10 @@ namespace Itipro8
                         else if (f.FieldType == typeof(SizeF))
                         {
                             string[] wh = v.ToString().Split(',');
-                            f.SetValue(AutoValue, new SizeF(Convert.ToSingle(wh[0], System.Globalization.CultureInfo.InvariantCulture), Convert.ToSingle(wh[1], System.Globalization.CultureInfo.InvariantCulture)));
+                            f.SetValue(AutoValue, new SizeF(Convert.ToSingle(wh[0], CultureInfo.InvariantCulture), Convert.ToSingle(wh[1], CultureInfo.InvariantCulture)));
                         }
                         else
-                            f.SetValue(AutoValue, Convert.ChangeType(v.ToString(), f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                            f.SetValue(AutoValue, Convert.ChangeType(v.ToString(), f.FieldType, CultureInfo.InvariantCulture));
                     }
                     catch (Exception ex)
                     {
@@ -98,9 +99,9 @@ namespace Itipro8
                     else if (v is Color)
                         key.SetValue(f.Name, ((Color)v).ToArgb());
                     else if (v is SizeF)
-                        key.SetValue(f.Name, Convert.ToString(((SizeF)v).Width, System.Globalization.CultureInfo.InvariantCulture) + "," + Convert.ToString(((SizeF)v).Height, System.Globalization.CultureInfo.InvariantCulture));
+                        key.SetValue(f.Name, Convert.ToString(((SizeF)v).Width, CultureInfo.InvariantCulture) + "," + Convert.ToString(((SizeF)v).Height, CultureInfo.InvariantCulture));
                     else
-                        key.SetValue(f.Name, Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture));
+                        key.SetValue(f.Name, Convert.ToString(v, CultureInfo.InvariantCulture));
                 }
             }
         }
