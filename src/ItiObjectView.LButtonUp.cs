@@ -1492,8 +1492,8 @@ namespace Itipro8
                          , new SizeF(Math.Abs(pointWindow.X - m_ptLBtnDown.X), Math.Abs(m_ptLBtnDown.Y - pointWindow.Y)));
 
                     //作られた矩形の大きさは小さすぎるの場合
-                    if (ItiRegistry.AutoValue.ItiShapeNType != 1 && (drawZone.Size.Width < 9 || drawZone.Size.Height < 9)
-                        || (ItiRegistry.AutoValue.ItiShapeNType == 1 && drawZone.Size.Width < 9 && drawZone.Size.Height < 9))
+                    if (ItiRegistry.AutoValue.ItiShapeNType != (int)ItiKindShape.line && (drawZone.Size.Width < 9 || drawZone.Size.Height < 9)
+                        || (ItiRegistry.AutoValue.ItiShapeNType == (int)ItiKindShape.line && drawZone.Size.Width < 9 && drawZone.Size.Height < 9))
                     {
                         //作られた矩形を消す
                         ClearSmallSizeObject(sender, ItiEnumCreateOption.createShap, 1);
