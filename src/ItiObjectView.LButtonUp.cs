@@ -446,7 +446,7 @@ namespace Itipro8
                                         // Checks, shapes and images get fresh indexes the same way
                                         // as fields, and join the edited label table's matching
                                         // list when there is one.
-                                        itiCheck.Index = _document.GetAvailableObjectIndex(typeof(ItiCheck));
+                                        itiCheck.Index = Document.GetAvailableObjectIndex(typeof(ItiCheck));
                                         _selected_objects.Add(drawObject);
 
                                         ItiLabelTable subLabel = ItiApp.MainFrame.ForcedEdit_LabelTable;
@@ -458,7 +458,7 @@ namespace Itipro8
                                     else if (drawObject is ItiShape)
                                     {
                                         ItiShape itiShape = drawObject as ItiShape;
-                                        itiShape.Index = _document.GetAvailableObjectIndex(typeof(ItiShape));
+                                        itiShape.Index = Document.GetAvailableObjectIndex(typeof(ItiShape));
                                         _selected_objects.Add(drawObject);
 
                                         ItiLabelTable subLabel = ItiApp.MainFrame.ForcedEdit_LabelTable;
@@ -470,7 +470,7 @@ namespace Itipro8
                                     else if (drawObject is ItiImage)
                                     {
                                         ItiImage itiImage = drawObject as ItiImage;
-                                        itiImage.Index = _document.GetAvailableObjectIndex(typeof(ItiImage));
+                                        itiImage.Index = Document.GetAvailableObjectIndex(typeof(ItiImage));
                                         _selected_objects.Add(drawObject);
 
                                         ItiLabelTable subLabel = ItiApp.MainFrame.ForcedEdit_LabelTable;
@@ -481,7 +481,7 @@ namespace Itipro8
                                     }
                                     else
                                     {
-                                        drawObject.Index = _document.GetAvailableObjectIndex(drawObject.GetType());
+                                        drawObject.Index = Document.GetAvailableObjectIndex(drawObject.GetType());
                                         _selected_objects.Add(drawObject);
                                     }
 
@@ -1248,7 +1248,7 @@ namespace Itipro8
                         break;
                     }
 
-                    ItiUndoRedoAction.Add(_document, 0, _document.m_listObjects.Count - 1);
+                    ItiUndoRedoAction.Add(Document, 0, Document.m_listObjects.Count - 1);
 
                     if (ItiApp.MainFrame.ForcedEdit_LabelTable != null
                         && ItiApp.MainFrame.ForcedEdit_LabelTable.State == ItiLabelTable.ItiLabelTableState.EDITING
@@ -1500,7 +1500,7 @@ namespace Itipro8
                         break;
                     }
 
-                    ItiUndoRedoAction.Add(_document, 0, _document.m_listObjects.Count - 1);
+                    ItiUndoRedoAction.Add(Document, 0, Document.m_listObjects.Count - 1);
 
                     //↑↓逆向きの領域調整を行う
                     RectangleF region = _selected_objects[0].Region;
@@ -1933,7 +1933,7 @@ namespace Itipro8
                             break;
                         }
 
-                        ItiUndoRedoAction.Add(_document, 0, _document.m_listObjects.Count - 1);
+                        ItiUndoRedoAction.Add(Document, 0, Document.m_listObjects.Count - 1);
 
                         if (ItiApp.MainFrame.ForcedEdit_LabelTable != null
                             && ItiApp.MainFrame.ForcedEdit_LabelTable.State == ItiLabelTable.ItiLabelTableState.EDITING

@@ -13,8 +13,7 @@ namespace Itipro8
     /// </summary>
     internal partial class ItiObjectView : IDisposable
     {
-        public ItiDocument _document;
-        public ItiDocument Document { get { return _document; } set { _document = value; } }
+        public ItiDocument Document { get; set; }
 
         /// <summary>
         /// 選択中のオブジェクト（グループはメンバーで選ぶ）。移動・複製のドラッグ中はそのプレビューの複製。
