@@ -49,8 +49,7 @@ namespace Itipro8
         /// <summary>
         /// 開いているドキュメント
         /// </summary>
-        private ItiDocument _document;
-        public ItiDocument Document { get { return _document; } }
+        public ItiDocument Document { get; private set; }
 
         public ItiWorkspace Workspace = new ItiWorkspace { Dock = DockStyle.Fill, BackColor = Color.DimGray };
         public ItiTextEditor TextEditor = new ItiTextEditor { Multiline = true, Visible = false, BorderStyle = BorderStyle.FixedSingle };
@@ -335,7 +334,7 @@ namespace Itipro8
         {
             m_formatBox.Hide();
             m_view.ClearSelectObjectList(Workspace, true);
-            _document = doc;
+            Document = doc;
             m_view.Document = doc;
             m_view.m_itiCreateOption = ItiEnumCreateOption.select;
             ItiUndoRedoAction.Reset();
