@@ -152,35 +152,35 @@ namespace Itipro8
                         // By default every document object is a candidate. While a label table
                         // cell is being edited, only that table's new cell objects can be
                         // band-selected.
-                        List<ItiDrawObject> drChangedList = Document.m_listObjects;
+                        List<ItiDrawObject> drCandidateList = Document.m_listObjects;
                         if (ItiApp.MainFrame.ForcedEdit_LabelTable != null
                             && ItiApp.MainFrame.ForcedEdit_LabelTable.State == ItiLabelTable.ItiLabelTableState.EDITING)
                         {
-                            drChangedList = new List<ItiDrawObject>();
+                            drCandidateList = new List<ItiDrawObject>();
                             foreach (ItiRect ir in ItiApp.MainFrame.ForcedEdit_LabelTable.NewCellRects)
                             {
-                                drChangedList.Add(ir);
+                                drCandidateList.Add(ir);
                             }
 
                             foreach (ItiShape ishape in ItiApp.MainFrame.ForcedEdit_LabelTable.NewCellShapes)
                             {
-                                drChangedList.Add(ishape);
+                                drCandidateList.Add(ishape);
                             }
 
                             foreach (ItiCheck iCheck in ItiApp.MainFrame.ForcedEdit_LabelTable.NewCellChecks)
                             {
-                                drChangedList.Add(iCheck);
+                                drCandidateList.Add(iCheck);
                             }
 
                             foreach (ItiImage ImagObj in ItiApp.MainFrame.ForcedEdit_LabelTable.NewCellImages)
                             {
-                                drChangedList.Add(ImagObj);
+                                drCandidateList.Add(ImagObj);
                             }
                         }
 
                         // A band of zero width or height (a plain click) selects nothing here.
                         // Objects already selected are not added twice.
-                        foreach (ItiDrawObject drObj in drChangedList)
+                        foreach (ItiDrawObject drObj in drCandidateList)
                         {
                             //選択状態となるオジェクトを選択する。
                             if (drObj is ItiGroup
